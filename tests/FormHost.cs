@@ -13,43 +13,58 @@ using UCExport;
 namespace UCExport.Tests
 {
     /// <summary>
-    /// Runs FormMain as Program does, on its own UI thread with a message loop, and closes each
-    /// message box it shows from a WinForms timer, keeping the box's text.
+    /// Runs FormMain as Program does, on one UI thread with a message loop shared by all tests, and
+    /// closes each message box it shows from a WinForms timer, keeping the box's text.
     /// </summary>
     sealed class FormHost : IDisposable
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly Control uiThread = StartUiThread();
+        static FormHost current;
         public readonly List<string> Messages = new List<string>();
-        readonly Thread thread;
 
         public FormMain Form { get; private set; }
 
         public FormHost(bool tenantName = false)
         {
             typeof(FormMain).Assembly.GetType("UCExport.Program").GetProperty("IsTenantNameEnabled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, tenantName);
-            ManualResetEventSlim shown = new ManualResetEventSlim();
-            thread = new Thread(delegate ()
+            current = this;
+            Form = (FormMain)uiThread.Invoke(new Func<FormMain>(delegate ()
             {
-                Form = new FormMain();
+                FormMain form = new FormMain();
+                form.Show();
+                return form;
+            }));
+        }
+
+        static Control StartUiThread()
+        {
+            Control control = null;
+            ManualResetEventSlim ready = new ManualResetEventSlim();
+            Thread thread = new Thread(delegate ()
+            {
+                control = new Control();
+                control.CreateControl();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
                 timer.Tick += delegate
                 {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !(f is FormMain)).ToList())
                     {
-                        lock (Messages)
+                        lock (current.Messages)
                         {
-                            Messages.Add(box.GetType().GetField("msgbox_text", Private)?.GetValue(box) as string ?? box.Text);
+                            current.Messages.Add(box.GetType().GetField("msgbox_text", Private)?.GetValue(box) as string ?? box.Text);
                         }
                         box.Close();
                     }
                 };
                 timer.Start();
-                Form.Shown += delegate { shown.Set(); };
-                Application.Run(Form);
-            });
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            Assert(shown.Wait(TimeSpan.FromSeconds(30)), "the window did not open");
+            ready.Wait();
+            return control;
         }
 
         public T Control<T>(string name)
@@ -99,23 +114,17 @@ namespace UCExport.Tests
             DateTime end = DateTime.Now.AddSeconds(60);
             while (!condition())
             {
-                Assert(DateTime.Now < end, $"timed out waiting for {what}");
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException($"timed out waiting for {what}");
+                }
                 Thread.Sleep(50);
-            }
-        }
-
-        static void Assert(bool condition, string message)
-        {
-            if (!condition)
-            {
-                throw new TimeoutException(message);
             }
         }
 
         public void Dispose()
         {
             Ui(Form.Close);
-            thread.Join();
         }
 
         public static string LogText()

@@ -218,10 +218,10 @@ namespace UCExport.Tests
                     Assert.Equal(step.Item2, new FileInfo(file).Length);
                 }
 
-                host.Ui(() => host.Control<ComboBox>("comboBoxDatabase").Text = "Missing");
+                host.Ui(() => host.Control<TextBox>("textBoxBackup").Text = Path.Combine(server.Folder, "missing", "UCServer.bak"));
                 host.Call("buttonBackup_Click");
                 FormHost.WaitFor(() => host.Messages.Count > 0, "the backup error");
-                Assert.StartsWith("Error while creating backup: Cannot open database \"Missing\"", host.Messages[0]);
+                Assert.StartsWith("Error while creating backup: Could not find a part of the path", host.Messages[0]);
             }
         }
     }

@@ -356,37 +356,22 @@ namespace SqlServer
         }
 
         /// <summary>
-        /// Reads a parameter's TYPE_INFO and value: NVARCHAR (as SqlClient sends strings) and INTN.
+        /// Reads a parameter's TYPE_INFO and value: NVARCHAR, as SqlClient sends strings.
         /// </summary>
         static object ReadValue(byte[] message, ref int pos)
         {
-            byte type = message[pos++];
-            switch (type)
+            if (message[pos] != 0xE7 || BitConverter.ToUInt16(message, pos + 1) == 0xFFFF)
             {
-                case 0x26:
-                    {
-                        int length = message[pos + 1];
-                        pos += 2 + length;
-                        return length == 0 ? null : (object)(length == 8 ? BitConverter.ToInt64(message, pos - 8) : length == 4 ? BitConverter.ToInt32(message, pos - 4) : length == 2 ? BitConverter.ToInt16(message, pos - 2) : message[pos - 1]);
-                    }
-                case 0xE7:
-                    {
-                        if (BitConverter.ToUInt16(message, pos) == 0xFFFF)
-                        {
-                            throw new SqlError(8000, 16, "nvarchar(max) parameters are not supported.");
-                        }
-                        int length = BitConverter.ToUInt16(message, pos + 7);
-                        pos += 9;
-                        if (length == 0xFFFF)
-                        {
-                            return null;
-                        }
-                        pos += length;
-                        return Encoding.Unicode.GetString(message, pos - length, length);
-                    }
-                default:
-                    throw new SqlError(8000, 16, $"Parameter type 0x{type:X2} is not supported.");
+                throw new SqlError(8000, 16, $"Parameter type 0x{message[pos]:X2} is not supported: only nvarchar up to 4000 characters.");
             }
+            int length = BitConverter.ToUInt16(message, pos + 8);
+            pos += 10;
+            if (length == 0xFFFF)
+            {
+                return null;
+            }
+            pos += length;
+            return Encoding.Unicode.GetString(message, pos - length, length);
         }
 
         /// <summary>
@@ -444,8 +429,8 @@ namespace SqlServer
 
         /// <summary>
         /// Writes COLMETADATA, the rows and a DONE with the row count. A column of integers is int
-        /// (bigint when a value needs it), of other numbers float, and of anything else nvarchar,
-        /// nvarchar(max) when a value is longer than 4000 characters.
+        /// (bigint when a value needs it), and of anything else nvarchar, nvarchar(max) when a
+        /// value is longer than 4000 characters.
         /// </summary>
         static void Result(BinaryWriter w, string[] names, List<object[]> rows, byte done)
         {
@@ -463,12 +448,6 @@ namespace SqlServer
                     types[c] = (byte)(values.All(value => Convert.ToInt64(value) >= int.MinValue && Convert.ToInt64(value) <= int.MaxValue) ? 4 : 8);
                     w.Write((byte)0x26);
                     w.Write(types[c]);
-                }
-                else if (values.Count > 0 && values.All(value => value is double || value is float || value is decimal))
-                {
-                    types[c] = 0x6D;
-                    w.Write((byte)0x6D);
-                    w.Write((byte)8);
                 }
                 else
                 {
@@ -494,13 +473,6 @@ namespace SqlServer
                             if (value != null)
                             {
                                 w.Write(BitConverter.GetBytes(Convert.ToInt64(value)), 0, types[c]);
-                            }
-                            break;
-                        case 0x6D:
-                            w.Write(value == null ? (byte)0 : (byte)8);
-                            if (value != null)
-                            {
-                                w.Write(Convert.ToDouble(value));
                             }
                             break;
                         default:
@@ -537,7 +509,7 @@ namespace SqlServer
         static void Failed(BinaryWriter w, Exception ex)
         {
             w.BaseStream.SetLength(0);
-            Error(w, ex as SqlError ?? new SqlError(50000, 16, ex is SqliteException ? ex.Message : ex.ToString()));
+            Error(w, ex as SqlError ?? new SqlError(50000, 16, ex.Message));
         }
 
         static void Error(BinaryWriter w, SqlError error)
