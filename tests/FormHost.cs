@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Mono.Data.Sqlite;
-using UCExport;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -50,10 +49,7 @@ namespace UCExport.Tests
                 {
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => !(f is FormMain)).ToList())
                     {
-                        lock (current.Messages)
-                        {
-                            current.Messages.Add(box.GetType().GetField("msgbox_text", Private)?.GetValue(box) as string ?? box.Text);
-                        }
+                        current.Messages.Add(box.GetType().GetField("msgbox_text", Private)?.GetValue(box) as string ?? box.Text);
                         box.Close();
                     }
                 };
