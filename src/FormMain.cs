@@ -69,10 +69,18 @@ namespace UCExport
                 InitializeComponent();
                 line = "loading settings.xml";
                 // The instance is preselected from Settings/DbInstance in settings.xml under
-                // CommonApplicationData\UCServer. A missing file or element is only logged.
-                XDocument uceXml = XDocument.Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "UCServer", "settings.xml"));
-                line = "selecting Settings\\DbInstance";
-                comboBoxInstance.Text = uceXml.Element("Settings").Element("DbInstance").Value;
+                // CommonApplicationData\UCServer. A missing file or element is only logged, and the
+                // server enumeration still starts.
+                try
+                {
+                    XDocument uceXml = XDocument.Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "UCServer", "settings.xml"));
+                    line = "selecting Settings\\DbInstance";
+                    comboBoxInstance.Text = uceXml.Element("Settings").Element("DbInstance").Value;
+                }
+                catch (Exception ex)
+                {
+                    Program.Log($"Exception {line}:{ex.ToString()}");
+                }
                 string[] sqlservers = new string[0];
                 line = "starting server enum thread";
                 // Server enumeration runs on its own thread because it can take seconds and would
@@ -101,8 +109,12 @@ namespace UCExport
                         }
                         line = "checking if ready";
                         // BeginInvoke needs the window handle to exist. Enumeration can finish
-                        // before or after the form is shown, so the list is only added once the
-                        // form has been created.
+                        // before or after the form is shown, so the thread waits until the form
+                        // has been created (or disposed) and only then adds the list.
+                        while (!Created && !IsDisposed)
+                        {
+                            Thread.Sleep(100);
+                        }
                         if (this != null && Created)
                         {
                             line = "invoking add servers to combo";
@@ -278,8 +290,8 @@ namespace UCExport
                 // Invoke.
                 string accessConnString = AccessConnString;
                 line = "disabling buttons";
-                // These controls stay disabled while the worker thread runs and are re-enabled in
-                // the completion callback.
+                // These controls stay disabled while the worker thread runs and are re-enabled when
+                // it completes or fails.
                 buttonExportBrowse.Enabled = checkBoxOverwriteMdb.Enabled = textBoxExport.Enabled = buttonListTables.Enabled = comboBoxTable.Enabled = buttonExport.Enabled = false;
                 line = "getting table";
                 // The table name is captured before the thread starts, with "]" stripped the same
@@ -461,6 +473,7 @@ namespace UCExport
                         line = "invoking error";
                         BeginInvoke(new MethodInvoker(delegate
                         {
+                            buttonExportBrowse.Enabled = checkBoxOverwriteMdb.Enabled = textBoxExport.Enabled = buttonListTables.Enabled = comboBoxTable.Enabled = buttonExport.Enabled = true;
                             MessageBox.Show($"Error while exporting contacts: {ex.Message}", "UC Export", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }));
                     }
@@ -488,12 +501,9 @@ namespace UCExport
             // The control values are read on the UI thread before the worker starts.
             string database = comboBoxDatabase.Text;
             string output = textBoxBackup.Text;
-            // BACKUP TO DISK without INIT appends to an existing file, so the file is deleted
-            // first when overwrite is checked.
-            if (checkBoxOverwriteBackup.Checked && File.Exists(output))
-            {
-                File.Delete(output);
-            }
+            // BACKUP TO DISK without INIT appends to an existing file. The path is the server's,
+            // so when overwrite is checked, FORMAT has the server write the file afresh.
+            string options = checkBoxOverwriteBackup.Checked ? " WITH FORMAT" : "";
 
             buttonBackup.Enabled = false;
             progressBarBackup.Style = ProgressBarStyle.Marquee;
@@ -509,7 +519,7 @@ namespace UCExport
                         conn.Open();
                         // The database name is escaped by doubling "]", so my]db becomes [my]]db].
                         // The output path is passed as a parameter.
-                        using (SqlCommand cmd = new SqlCommand($"BACKUP DATABASE [{database.Replace("]", "]]")}] TO DISK = @backup", conn))
+                        using (SqlCommand cmd = new SqlCommand($"BACKUP DATABASE [{database.Replace("]", "]]")}] TO DISK = @backup{options}", conn))
                         {
                             cmd.Parameters.AddWithValue("@backup", output);
                             cmd.ExecuteNonQuery();
@@ -526,6 +536,8 @@ namespace UCExport
                 {
                     BeginInvoke(new MethodInvoker(delegate
                     {
+                        progressBarBackup.Style = ProgressBarStyle.Continuous;
+                        buttonBackup.Enabled = true;
                         MessageBox.Show($"Error while creating backup: {ex.Message}", "UC Export", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     }));
                 }

@@ -179,7 +179,7 @@ namespace UCExport.Tests
         }
 
         [Fact]
-        public void Export_WritesOneRowPerCompany_FromItsSettings()
+        public void Export_WritesOneRowPerCompany_FromItsSettings_AndGivesBackItsControlsAfterAnError()
         {
             object[][] rows = Export(false);
             Assert.Equal(3, rows.Length);
@@ -189,6 +189,21 @@ namespace UCExport.Tests
             Assert.Equal(new object[] { "Manufactur", "Raj Patel", new string('P', 255), "", "", "", "", "Derby", "", "", "" }, rows[1].Take(11));
             Assert.Equal(new string('n', 5000), rows[1][11]);
             Assert.Equal(new object[] { "Customer", "Li Wei", "", "020 7946 0000", "", "", "", "", "", "", "", "" }, rows[2]);
+
+            // A failed export shows its error and gives the user back the export controls.
+            using (FormHost host = new FormHost())
+            {
+                host.Login(server, "wrong");
+                host.Ui(delegate
+                {
+                    host.Control<TextBox>("textBoxExport").Text = TempFile(".accdb");
+                    host.Control<ComboBox>("comboBoxTable").Text = "Contacts";
+                });
+                host.Call("buttonExport_Click");
+                FormHost.WaitFor(() => host.Messages.Count > 0, "the export error");
+                Assert.StartsWith($"Error while exporting contacts: Login failed for user '{StandIn.User}'.", host.Messages[0]);
+                Assert.True(host.Ui(() => new[] { "buttonExportBrowse", "checkBoxOverwriteMdb", "textBoxExport", "buttonListTables", "comboBoxTable", "buttonExport" }.All(name => host.Control<Control>(name).Enabled)));
+            }
         }
 
         [Fact]
@@ -218,6 +233,18 @@ namespace UCExport.Tests
                     Assert.Equal(step.Item2, new FileInfo(file).Length);
                 }
 
+                // A failed backup makes the button usable again and, with overwrite checked, keeps
+                // the existing file.
+                host.Login(server, "wrong");
+                host.Call("buttonBackup_Click");
+                FormHost.WaitFor(() => host.Messages.Count > 0, "the login error");
+                Assert.StartsWith($"Error while creating backup: Login failed for user '{StandIn.User}'.", host.Messages[0]);
+                Assert.Equal(size, new FileInfo(file).Length);
+                Assert.True(host.Ui(() => host.Control<Button>("buttonBackup").Enabled));
+                Assert.Equal(ProgressBarStyle.Continuous, host.Ui(() => host.Control<ProgressBar>("progressBarBackup").Style));
+                host.Messages.Clear();
+
+                host.Login(server, StandIn.Password);
                 host.Ui(() => host.Control<TextBox>("textBoxBackup").Text = Path.Combine(server.Folder, "missing", "UCServer.bak"));
                 host.Call("buttonBackup_Click");
                 FormHost.WaitFor(() => host.Messages.Count > 0, "the backup error");

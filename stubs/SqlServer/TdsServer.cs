@@ -3,7 +3,7 @@
 // encryption), LOGIN7 with one SQL login, SQL batches, and RPC requests (sp_executesql and
 // sp_databases). Each database is a SQLite file <name>.db in the data folder, reached through
 // Mono.Data.Sqlite, and the SQL runs on it as it is sent. BACKUP DATABASE [name] TO DISK = @path
-// appends the database's file to that path.
+// appends the database's file to that path, or replaces the file WITH FORMAT.
 //
 // Usage: mono SqlServer.exe DATAFOLDER LOGIN PASSWORD [PORT]   (PORT defaults to 1433)
 using System;
@@ -380,7 +380,7 @@ namespace SqlServer
         /// </summary>
         void Execute(SqliteConnection db, string sql, Dictionary<string, object> parameters, BinaryWriter w, byte done)
         {
-            Match backup = Regex.Match(sql, @"^\s*BACKUP\s+DATABASE\s+\[((?:[^\]]|\]\])+)\]\s+TO\s+DISK\s*=\s*(@\w+)\s*;?\s*$", RegexOptions.IgnoreCase);
+            Match backup = Regex.Match(sql, @"^\s*BACKUP\s+DATABASE\s+\[((?:[^\]]|\]\])+)\]\s+TO\s+DISK\s*=\s*(@\w+)(\s+WITH\s+FORMAT)?\s*;?\s*$", RegexOptions.IgnoreCase);
             if (backup.Success)
             {
                 string database = backup.Groups[1].Value.Replace("]]", "]");
@@ -388,9 +388,9 @@ namespace SqlServer
                 {
                     throw new SqlError(911, 16, $"Database '{database}' does not exist. Make sure that the name is entered correctly.");
                 }
-                // BACKUP without INIT adds a backup set to an existing file.
+                // BACKUP without INIT adds a backup set to an existing file; FORMAT starts it anew.
                 byte[] contents = File.ReadAllBytes(DatabaseFile(database));
-                using (FileStream file = new FileStream(Convert.ToString(parameters[backup.Groups[2].Value]), FileMode.Append))
+                using (FileStream file = new FileStream(Convert.ToString(parameters[backup.Groups[2].Value]), backup.Groups[3].Success ? FileMode.Create : FileMode.Append))
                 {
                     file.Write(contents, 0, contents.Length);
                 }
