@@ -115,7 +115,7 @@ namespace UCExport
                         {
                             Thread.Sleep(100);
                         }
-                        if (this != null && Created)
+                        if (Created)
                         {
                             line = "invoking add servers to combo";
                             BeginInvoke(new MethodInvoker(delegate
@@ -232,7 +232,7 @@ namespace UCExport
                         {
                             try
                             {
-                                step = $"testing table type / name";
+                                step = "testing table type / name";
                                 // In the OLE DB tables schema, column 2 is the table name and
                                 // column 3 is the table type. Only user tables ("TABLE") are
                                 // considered, and names are compared without regard to case.
@@ -442,7 +442,7 @@ namespace UCExport
                                                         line = "truncating tenant name";
                                                         tenantName = tenantName.Substring(0, 255);
                                                     }
-                                                    line = $"adding '@TenantName' parameter";
+                                                    line = "adding '@TenantName' parameter";
                                                     insert.Parameters.AddWithValue("@TenantName", tenantName);
                                                 }
                                                 line = "executing insert";
@@ -618,7 +618,7 @@ namespace UCExport
                         {
                             try
                             {
-                                step = $"testing row type";
+                                step = "testing row type";
                                 if (row[3].ToString() == "TABLE")
                                 {
                                     step = "adding table to list";
